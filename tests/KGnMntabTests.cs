@@ -187,6 +187,7 @@ namespace KGnMntabBD.Tests
                 KGnMntab sql = server.Connect();
                 KGnMntab records = server.Connect();
                 KGnMntab execute = server.Connect();
+                KGnMntab login = server.Connect();
                 server.Stop();
                 server.Start();
 
@@ -204,6 +205,8 @@ namespace KGnMntabBD.Tests
 
                 parameters = null;
                 Assert.Throws<COMException>(() => execute.AS_Execute("", "SELECT 3", ref parameters, ref owner));
+                Assert.Equal(0, login.ProgramLogin(new object[] { "tester", "secret" }, out rows, out error));
+                Assert.NotEmpty(error);
             }
         }
     }

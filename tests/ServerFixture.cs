@@ -30,10 +30,15 @@ namespace KGnMntabBD.Tests
         public int Port { get; private set; }
 
         /// <summary>
-        /// Starts the stand-in and waits for its listening line.
+        /// Starts the stand-in and waits for its listening line; the lines of an earlier run are
+        /// dropped.
         /// </summary>
         public void Start()
         {
+            lock (lines)
+            {
+                lines.Clear();
+            }
             string directory = AppContext.BaseDirectory;
             while (!Directory.Exists(Path.Combine(directory, "stubs")))
             {
