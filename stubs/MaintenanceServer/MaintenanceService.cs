@@ -45,6 +45,14 @@ namespace MaintenanceServer
             return array == null ? Convert.ToString(value) : "[" + string.Join(", ", array.Select(Show)) + "]";
         }
 
+        /// <summary>
+        /// The element at index as text, "" when the array is null or shorter.
+        /// </summary>
+        private static string Element(object[] array, int index)
+        {
+            return array != null && array.Length > index ? Convert.ToString(array[index]) : "";
+        }
+
         private static string Quote(string name)
         {
             return "\"" + name.Replace("\"", "\"\"") + "\"";
@@ -95,8 +103,8 @@ namespace MaintenanceServer
         public int ProgramLogin(object[] pDataIN, out object[] pDataOUT, out string pStError)
         {
             Serve("ProgramLogin", pDataIN);
-            string name = pDataIN != null && pDataIN.Length > 0 ? Convert.ToString(pDataIN[0]) : "";
-            string password = pDataIN != null && pDataIN.Length > 1 ? Convert.ToString(pDataIN[1]) : "";
+            string name = Element(pDataIN, 0);
+            string password = Element(pDataIN, 1);
             if (name == "" || password == "")
             {
                 pDataOUT = null;
@@ -165,7 +173,7 @@ namespace MaintenanceServer
         public int ListarTablas(object[] pDataIn, out object[] pDataOut, out string pStError)
         {
             Serve("ListarTablas", pDataIn);
-            pDataOut = Tables(pDataIn != null && pDataIn.Length > 0 ? Convert.ToString(pDataIn[0]) : null);
+            pDataOut = Tables(Element(pDataIn, 0));
             pStError = "";
             return 0;
         }
@@ -173,7 +181,7 @@ namespace MaintenanceServer
         public object AS_GetProviderNames()
         {
             Serve("AS_GetProviderNames");
-            return string.Join(",", Tables(null));
+            return string.Join(",", Tables(""));
         }
 
         public object AS_GetParams(string ProviderName, ref object OwnerData)
