@@ -85,22 +85,17 @@ namespace KGnMntabBD
                 else return tmp;
             }
             catch (FaultException fe) { throw new COMException(fe.Message); }
-            catch (System.ServiceModel.CommunicationException ) 
+            catch (System.ServiceModel.CommunicationException ce) 
             {
-                 // Reconnects and repeats the call once. If the second attempt also fails, its
-                 // exception escapes this catch unconverted and reaches the COM caller as a
-                 // non-COMException.
+                 // Reconnects, but does not send the delta again: the server may already have
+                 // applied it before the failure.
                  InicializaServer();
-                 object tmp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                 if (tmp == null) return DBNull.Value;
-                 else return tmp;
+                 throw new COMException(ce.GetType().FullName + Message);
             }
-            catch (TimeoutException )
+            catch (TimeoutException t)
             {
                 InicializaServer(); 
-                object tmp = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                 if (tmp == null) return DBNull.Value;
-                else return tmp;
+                throw new COMException(t.GetType().FullName + Message);
             }      
             catch (Exception e) { throw new COMException(e.GetType().FullName + e.Message); }
         }
@@ -248,8 +243,8 @@ namespace KGnMntabBD
                 return result;
             }
             catch (System.ServiceModel.FaultException fe) { throw new System.Runtime.InteropServices.COMException(fe.Message); }
-            catch (System.ServiceModel.CommunicationException ce) { p_data_out = 0; p_txtError = ce.Message; return 0; }
-            catch (TimeoutException t) { p_data_out = 0; p_txtError = t.Message; return 0; }
+            catch (System.ServiceModel.CommunicationException ce) { p_data_out = 0; p_txtError = ce.Message; return 1; }
+            catch (TimeoutException t) { p_data_out = 0; p_txtError = t.Message; return 1; }
             catch (Exception e) { throw new System.Runtime.InteropServices.COMException(e.Message); }
         }
 
@@ -425,26 +420,17 @@ namespace KGnMntabBD
             {
                 throw new System.Runtime.InteropServices.COMException(fe.Message);
             }
-            catch (System.ServiceModel.CommunicationException)
+            catch (System.ServiceModel.CommunicationException ce)
             {
-                // The input is cast again because the variables declared in the try block are not
-                // in scope in this catch. The whole statement is sent again after re-login, so a
-                // statement that had already run on the server before the failure runs twice.
+                // Logs in again, but does not send the statement again: it may already have run on
+                // the server before the failure.
                 InicializaServer();
-                object[] dataIN = (object[])pDataIN;
-                object[] dataOUT;
-                int result = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-                pDataOUT = dataOUT;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(ce.GetType().FullName + "  " + Message);
             }
-            catch (TimeoutException)
+            catch (TimeoutException t)
             {
                 InicializaServer();
-                object[] dataIN = (object[])pDataIN;
-                object[] dataOUT;
-                int result = com.EjecutarSQL(dataIN, out dataOUT, out pStError);
-                pDataOUT = dataOUT;
-                return result;
+                throw new System.Runtime.InteropServices.COMException(t.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {
@@ -491,8 +477,9 @@ namespace KGnMntabBD
             g_valueA = valueA;
             g_valueB = valueB;
 
-            // Replaces the channel without closing the previous one, and clears nothing else; the
+            // Aborts the previous channel, which may be faulted, and clears nothing else; the
             // stored login data is kept so InicializaServer can log in again.
+            if (com != null) ((IClientChannel)com).Abort();
             com = new ServiceWrapper<IMaintenanceService>(valueA, valueB).Channel;  
         }
 

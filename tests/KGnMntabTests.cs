@@ -175,7 +175,8 @@ namespace KGnMntabBD.Tests
     }
 
     /// <summary>
-    /// The server drops the sessions: the retrying members log in again, the others report it.
+    /// The server drops the sessions: the retrying members log in again, EjecutarSQL and
+    /// AS_ApplyUpdates log in again but send nothing twice, the others report it.
     /// </summary>
     public class LostSessionTests
     {
@@ -185,6 +186,7 @@ namespace KGnMntabBD.Tests
             using (ServerFixture server = new ServerFixture())
             {
                 KGnMntab sql = server.Connect();
+                KGnMntab updates = server.Connect();
                 KGnMntab records = server.Connect();
                 KGnMntab execute = server.Connect();
                 KGnMntab login = server.Connect();
@@ -193,20 +195,25 @@ namespace KGnMntabBD.Tests
 
                 object rows;
                 string error;
+                Assert.Throws<COMException>(() => sql.EjecutarSQL(new object[] { "SELECT 1" }, out rows, out error));
+                Assert.True(server.Served("ProgramLogin [tester, secret]"));
                 Assert.Equal(0, sql.EjecutarSQL(new object[] { "SELECT 1" }, out rows, out error));
                 Assert.Equal(new object[] { 1L }, (object[])((object[])rows)[0]);
-                Assert.True(server.Served("ProgramLogin [tester, secret]"));
 
                 int count;
-                object parameters = DBNull.Value;
                 object owner = null;
+                Assert.Throws<COMException>(() => updates.AS_ApplyUpdates("applied", new object[] { new object[] { 1 } }, 0, out count, ref owner));
+                object parameters = DBNull.Value;
                 records.AS_GetRecords("", 0, out count, 0, "SELECT 2", ref parameters, ref owner);
                 Assert.Equal(1, count);
 
                 parameters = null;
                 Assert.Throws<COMException>(() => execute.AS_Execute("", "SELECT 3", ref parameters, ref owner));
-                Assert.Equal(0, login.ProgramLogin(new object[] { "tester", "secret" }, out rows, out error));
+                Assert.Equal(1, login.ProgramLogin(new object[] { "tester", "secret" }, out rows, out error));
                 Assert.NotEmpty(error);
+
+                server.Stop();
+                Assert.Throws<COMException>(() => records.AS_GetRecords("", 0, out count, 0, "SELECT 2", ref parameters, ref owner));
             }
         }
     }
