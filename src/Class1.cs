@@ -16,7 +16,7 @@ namespace KGnMntabBD
     public interface IKGnMntab 
     { 
         
-        void Set_Appserver(string valueA,string valueB);
+        void Set_Appserver(string host,string port);
         int ProgramLogin(  object p_data_in, out  object p_data_out, out string p_txtError);
         int Generic(object pDataIN, out object pDataOUT);
 	    DateTime BuscarFechaServidor();
@@ -51,8 +51,8 @@ namespace KGnMntabBD
         private object g_data_in = null;
         private object g_data_out = null;
         private string g_Txterror = null;
-        private string g_valueA = null;
-        private string g_valueB = null;
+        private string g_host = null;
+        private string g_port = null;
 
         /// <summary>
         /// Rebuilds the channel and logs in again, since the service contract requires a session
@@ -61,7 +61,7 @@ namespace KGnMntabBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             // Replays the login with the input saved by the last ProgramLogin call; a result of 1
             // is treated as failure and its error text is raised as a COM error. Set_Appserver and
             // ProgramLogin must both have run once before, or the saved values are still null.
@@ -472,15 +472,15 @@ namespace KGnMntabBD
         /// Stores the two values so InicializaServer can rebuild the channel with the same
         /// arguments after a failure.
         /// </summary>
-        public void Set_Appserver(string valueA, string valueB)
+        public void Set_Appserver(string host, string port)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = host;
+            g_port = port;
 
             // Aborts the previous channel, which may be faulted, and clears nothing else; the
             // stored login data is kept so InicializaServer can log in again.
             if (com != null) ((IClientChannel)com).Abort();
-            com = new ServiceWrapper<IMaintenanceService>(valueA, valueB).Channel;  
+            com = new ServiceWrapper<IMaintenanceService>(host, port).Channel;  
         }
 
         private void OnChannelFaulted(object sender, EventArgs e  )
