@@ -112,7 +112,7 @@ namespace KGnMntabBD
             // Params is a COM VARIANT here: an array is passed through as is, anything else
             // (including the "" substituted for DBNull above) is wrapped in a one-element array,
             // because the service contract only accepts object[].
-            if (Params is object[] && !(Params is DBNull))
+            if (Params is object[])
             {
                 prms = (object[])Params;
             }
@@ -359,8 +359,7 @@ namespace KGnMntabBD
             {
 
                 object[] dataIN = (object[])pDataIN;
-                int result = com.GenerarRMT(dataIN);
-                return result;
+                return com.GenerarRMT(dataIN);
 
             }
             catch (System.ServiceModel.FaultException fe)
